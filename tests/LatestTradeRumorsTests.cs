@@ -80,5 +80,109 @@ namespace LatestTradeRumors.Tests
             Assert.Contains(Rumors, rumor => rumor.Settlement == home && rumor.ItemObject == grain);
             Assert.Contains("Gathered the latest trade rumors from around Home", messages.ToString());
         }
+
+        [Fact]
+        public void SessionLaunchedOnMapGathersAroundLastMarketVisited()
+        {
+            Start(castle);
+            Start(null);
+            Assert.Contains("Unable to gather trade rumors as you have not visited any markets", messages.ToString());
+            Assert.Empty(Rumors);
+
+            Enter(far);
+            Enter(village);
+            Enter(castle);
+            Start(null);
+            Assert.Equal(new[] { home, near }, RumorSettlements.OrderBy(s => s.ToString()));
+        }
+
+        [Fact]
+        public void EnteringTownGathersFromTownsWithinSearchRadius()
+        {
+            Start(castle);
+            Enter(far);
+            Enter(home);
+            Assert.Contains("Gathered the latest trade rumors from around Home", messages.ToString());
+            Assert.Equal(new[] { far, home, near }, RumorSettlements.OrderBy(s => s.ToString()));
+            Assert.Equal(new[] { grain, wine }, Rumors.Where(rumor => rumor.Settlement == home).Select(rumor => rumor.ItemObject));
+
+            var count = Rumors.Count;
+            Enter(home);
+            Assert.Equal(count, Rumors.Count);
+
+            hero.SetSkillValue(DefaultSkills.Trade, 99);
+            Enter(home);
+            Assert.Contains(edge, RumorSettlements);
+        }
+
+        [Fact]
+        public void EachItemGetsItsDearestPlacesToSellAndCheapestToBuyOnce()
+        {
+            LatestTradeRumorsSettings.Instance.MaximumNumberOfRumors = 1;
+            Start(castle);
+            Enter(home);
+
+            Assert.Equal(new[] { (home, grain), (home, wine) }, Rumors.Select(rumor => (rumor.Settlement, rumor.ItemObject)));
+        }
+
+        [Fact]
+        public void VillagesAreSearchedOnlyWhenSet()
+        {
+            Start(castle);
+            Enter(home);
+            Assert.DoesNotContain(village, RumorSettlements);
+
+            LatestTradeRumorsSettings.Instance.GetRumorsFromVillages = true;
+            Enter(home);
+            Assert.Contains(village, RumorSettlements);
+        }
+
+        [Fact]
+        public void UnlimitedByDistanceGathersFromEveryTown()
+        {
+            LatestTradeRumorsSettings.Instance.GetOnlyLocalRumors = false;
+            Start(castle);
+            party.EnterSettlement(home);
+            Assert.Contains("Gathered the latest trade rumors from everywhere", messages.ToString());
+            Assert.Contains(far, RumorSettlements);
+            Assert.DoesNotContain(Rumors, rumor => rumor.ItemObject == wine);
+
+            party.IsPartyTradeActive = true;
+            party.EnterSettlement(home);
+            Assert.Contains(Rumors, rumor => rumor.ItemObject == wine);
+        }
+
+        [Fact]
+        public void NothingIsGatheredWhenOffInCastleAsPrisonerOrForAnotherParty()
+        {
+            Start(castle);
+            LatestTradeRumorsSettings.Instance.LatestTradeRumorsActive = false;
+            Enter(home);
+            LatestTradeRumorsSettings.Instance.LatestTradeRumorsActive = true;
+            Enter(castle);
+            hero.IsPrisoner = true;
+            Enter(home);
+            hero.IsPrisoner = false;
+            new MobileParty(new Hero()).EnterSettlement(home);
+
+            Assert.Empty(Rumors);
+            Assert.Equal("", messages.ToString());
+        }
+
+        [Fact]
+        public void ExceptionReportGivesEachExceptionThenStackTrace()
+        {
+            try
+            {
+                throw new InvalidOperationException("outer", new ArgumentException("inner"));
+            }
+            catch (Exception e)
+            {
+                var report = ExceptionHandler.ToString(e);
+                var n = Environment.NewLine;
+                Assert.StartsWith($"InvalidOperationException: {n}outer{n}{n}ArgumentException: {n}inner{n}{n}Stack trace: {n}", report);
+                Assert.Contains(nameof(ExceptionReportGivesEachExceptionThenStackTrace), report);
+            }
+        }
     }
 }

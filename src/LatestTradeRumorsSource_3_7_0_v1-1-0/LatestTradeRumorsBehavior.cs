@@ -212,7 +212,7 @@ namespace LatestTradeRumors
             }
 
 			// Go through every tradeable item on my person and the trading party
-			foreach (var i_item in combinedItemRoster)
+			foreach (var i_item in combinedItemRoster.Distinct())
 			{
 				// Reset candidate winners as we are processing a new item now.
 				List<TradeRumor> candidates = new List<TradeRumor>();

@@ -61,7 +61,7 @@ namespace LatestTradeRumors
 
 					}
 				}
-				InformationManager.DisplayMessage(new InformationMessage($"Unable to gather trade rumors as you have not visited any markets"));
+				InformationManager.DisplayMessage(new InformationMessage("Unable to gather trade rumors as you have not visited any markets"));
 				return null;
 			}
 
@@ -87,7 +87,7 @@ namespace LatestTradeRumors
 					float radiusBonus = 0.0f;
 					//This where the base search area is calculated from the town settings and the trade skill modified by the skill bonus settings
 					int bonusCalculation = (int)((hero.GetSkillValue(DefaultSkills.Trade) + 1) / (LatestTradeRumorsSettings.Instance.SearchRadiusBonus + 1.0f));
-					float townSearchRadius = (int)(LatestTradeRumorsSettings.Instance.MaximumSearchRadius + bonusCalculation);
+					float townSearchRadius = LatestTradeRumorsSettings.Instance.MaximumSearchRadius + bonusCalculation;
 					//Check if the mod is set to use local rumors only
 					if (LatestTradeRumorsSettings.Instance.GetOnlyLocalRumors == true)
 					{
@@ -131,7 +131,7 @@ namespace LatestTradeRumors
 			try
 			{
 				UpdateTradeRumors(party, LatestTradeRumorsSettings.Instance.MaximumNumberOfRumors, townSearchRadius, settlement);
-				InformationManager.DisplayMessage(new InformationMessage($"Gathered the latest trade rumors from around " + $"{settlement}"));
+				InformationManager.DisplayMessage(new InformationMessage($"Gathered the latest trade rumors from around {settlement}"));
 
 			}
 			catch (Exception e)
@@ -146,7 +146,7 @@ namespace LatestTradeRumors
 			{
 				//This uses 0 for townSearchRadius and null for settlement.  With this args the search is unlimited and includes all towns and villages if the option is checked in MCM
 				UpdateTradeRumors(party, LatestTradeRumorsSettings.Instance.MaximumNumberOfRumors, 0, null);
-				InformationManager.DisplayMessage(new InformationMessage($"Gathered the latest trade rumors from everywhere"));
+				InformationManager.DisplayMessage(new InformationMessage("Gathered the latest trade rumors from everywhere"));
 
 			}
 			catch (Exception e)
@@ -204,11 +204,9 @@ namespace LatestTradeRumors
             {
                 combinedItemRoster[count - 1] = myItemRoster.GetItemAtIndex(count - 1);
             }
-            int opponentRosterCount = 0;
             for (int count = 1; count <= opponentItemRosterCount; count++)
             {
-                combinedItemRoster[myItemRosterCount + opponentRosterCount] = opponentItemRoster.GetItemAtIndex(count - 1);
-                opponentRosterCount++;
+                combinedItemRoster[myItemRosterCount + count - 1] = opponentItemRoster.GetItemAtIndex(count - 1);
             }
 
 			// Go through every tradeable item on my person and the trading party
@@ -273,7 +271,7 @@ namespace LatestTradeRumors
 
 					// Candidate selection based on highest selling price.
 					int max_winners = 1;
-					candidates.Sort(delegate (TradeRumor a, TradeRumor b) { int temp = b.SellPrice; return temp.CompareTo(a.SellPrice); });
+					candidates.Sort(delegate (TradeRumor a, TradeRumor b) { return b.SellPrice.CompareTo(a.SellPrice); });
 					foreach (var candidate in candidates)
 					{
 						if (max_winners++ > rumorsToAdd)
